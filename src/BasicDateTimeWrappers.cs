@@ -68,7 +68,7 @@ namespace RenroBex
                 return new Actual365Fixed();
             else if (daycountconvLow == "thirty/360" || daycountconvLow == "30/360" ||
                 daycountconvLow == "30e/360")
-                return new Thirty360();
+                return new Thirty360(Thirty360.Thirty360Convention.BondBasis);
             else if (daycountconvLow == "act/act")
                 return new ActualActual();
             else

@@ -11,7 +11,6 @@ using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using QLNet;
 
-using RenroBex.CreditRiskEngine;
 
 namespace RenroBex
 {
@@ -81,7 +80,7 @@ namespace RenroBex
 
             for(int i=0;i<hazardTimes.Count;i++)
             {
-                dates.Add(QLEvalDate + new QLNet.Period(hazardTimes[i], QLNet.TimeUnit.Years));
+                dates.Add((Date)QLEvalDate + new QLNet.Period(hazardTimes[i], QLNet.TimeUnit.Years));
             }
 
             //build default probability curve
@@ -1170,7 +1169,7 @@ namespace RenroBex
             {
                 BinomialTree binomialtree = new BinomialTree(spot,  strike,  timeToExpiration,  volatility,  riskFreeRate,  steps,
              dividend1,  dividend1Date,  dividend2,  dividend2Date,  dividend3,  dividend3Date,  dividend4,  dividend4Date);
-                object[,] output = binomialtree.ComputeOptionValues();
+                double output = binomialtree.ComputeOptionValues();
                 return output;
             }
             catch (Exception ex)
