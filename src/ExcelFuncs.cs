@@ -951,7 +951,7 @@ namespace RenroBex
         {
             try
             {
-                return CreditLinkedCashflows.GetRiskyBondSpread(tradedate, maturity, coupon, frequency, businessdayconvention, zcdates, discountfactors, issuedate, faceamt, hazardPegs, hazardRates, spread);
+                return CreditLinkedCashflows.GetRiskyBondPrice(tradedate, maturity, coupon, frequency, businessdayconvention, zcdates, discountfactors, issuedate, faceamt, hazardPegs, hazardRates, spread);
             }
             catch (Exception ex)
             {

@@ -800,6 +800,7 @@ namespace RenroBex
                 // 6M Euribor on these swaps projects from the curve built from deposits up to 3
                 // months plus swaps.
                 forecastingTermStructure.linkTo(yieldTericurvepc1);
+                discountingTermStructure.linkTo(yieldTericurvepc1);
 
                 NPV = irswap.NPV();
                 fairSpread = irswap.fairSpread();
