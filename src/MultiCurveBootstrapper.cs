@@ -57,6 +57,7 @@ namespace RenroBex
             double[] discountfactors, double curveShift = 0.0)
         {
             Date valuationDate = new Date(settleDate);
+            Settings.setEvaluationDate(valuationDate);
 
             var helpers = new List<RateHelper>();
             int maxcount = discountfactors.GetLength(0);
