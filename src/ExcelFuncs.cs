@@ -319,7 +319,7 @@ namespace RenroBex
                 for (int j = 0; j < expiry.Length; j++)
                     expiryDT[j] =  DateTime.FromOADate(expiry[j]);
                 
-                object[,] results = new object[strike.Length + 2,7];
+                object[,] results = new object[strike.Length + 1,7];
 
                 //write header
                 results[0,0] = "PV";
