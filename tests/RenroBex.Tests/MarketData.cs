@@ -52,7 +52,24 @@ namespace RenroBex.Tests
             Write(@"c:\temp\TimeSeriesData\Equity\ACME\ACME_Jan_2020.txt",
                 Enumerable.Range(13, 15).Select(day => new DateTime(2020, 1, day)).Where(t => t.DayOfWeek != DayOfWeek.Saturday && t.DayOfWeek != DayOfWeek.Sunday)
                     .Select(t => Iso(t) + "\t" + t.Day));
+            WriteVolData("ACME", Valuation, 0);
+            WriteVolData("ACME", Valuation.AddDays(1), 0.01);
+            WriteVolData("BETA", Valuation, -0.03);
+            WriteVolData("BETA", Valuation.AddDays(1), -0.02);
         }
+
+        // Vol-data quotes: expiries 3m, 6m and 1y out with their forwards, nine strikes each; BETA's vols
+        // sit 3% under ACME's, and the second day's 1% over the first's.
+        public static readonly DateTime[] VolExpiries = { new DateTime(2020, 4, 15), new DateTime(2020, 7, 15), Expiry };
+        public static readonly double[] VolForwards = { 100.5, 101, 102 }, VolStrikes = { 70, 80, 90, 95, 100, 105, 110, 120, 130 };
+
+        public static double QuotedVol(int expiry, double strike, double shift = 0) =>
+            0.22 - 0.01 * expiry + shift - 0.1 * Math.Log(strike / VolForwards[expiry]) + 0.3 * Math.Pow(Math.Log(strike / VolForwards[expiry]), 2);
+
+        static void WriteVolData(string underlying, DateTime day, double shift) =>
+            Write($@"C:\Users\fenravel\Desktop\AnalyticsProjects\RenroBex\Data\{underlying}_VOL_{day.ToString("yyyyMMMdd")}.txt",
+                new[] { "Expiry,Forward,Strike,Vol" }.Concat(Enumerable.Range(0, 3).SelectMany(e => VolStrikes.Select(k =>
+                    $"{Iso(VolExpiries[e])},{VolForwards[e]},{k},{QuotedVol(e, k, shift)}"))));
 
         public static double Df(double rate, DateTime date) => Math.Exp(-rate * (date - Valuation).Days / 365.0);
 
