@@ -1,6 +1,7 @@
 // Stand-in for ALGLIB's Levenberg-Marquardt optimiser (minlm), which the package registry here does
 // not serve. It holds only the members that GenericSolver calls and hands the fit itself to
 // MathNet.Numerics' LevenbergMarquardtMinimizer: its fits are good fits, not ALGLIB's exact numbers.
+#pragma warning disable CS8981 // ALGLIB's own lower-case names
 using System;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.Optimization;
