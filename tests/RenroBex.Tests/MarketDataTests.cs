@@ -163,9 +163,9 @@ namespace RenroBex.Tests
         {
             MoveEvaluationDate();
             object[,] series = Check.Block(ExcelFuncs.GetTimeSeries(new DateTime(2020, 1, 17), new DateTime(2020, 1, 21), "Equity", "ACME"));
-            var days = Enumerable.Range(0, series.GetLength(0)).Select(i => DateTime.FromOADate((double)series[i, 0])).Distinct().ToArray();
-            Assert.Equal(new[] { 17, 20, 21 }, days.Select(t => t.Day));
-            Assert.Equal(20.0, series[Array.IndexOf(days, new DateTime(2020, 1, 20)) + 0, 1]);
+            Assert.Equal(new[] { 17, 20, 21 }, Enumerable.Range(0, series.GetLength(0)).Select(i => DateTime.FromOADate((double)series[i, 0]).Day));
+            // The file's value on each day is the day of the month.
+            Assert.Equal(new object[] { 17.0, 20.0, 21.0 }, Enumerable.Range(0, series.GetLength(0)).Select(i => series[i, 1]));
         }
 
         [Fact]
