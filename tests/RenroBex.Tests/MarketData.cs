@@ -73,7 +73,7 @@ namespace RenroBex.Tests
 
         public static double Df(double rate, DateTime date) => Math.Exp(-rate * (date - Valuation).Days / 365.0);
 
-        /// <summary>QLNet's evaluation date is process-wide: each test moves it first, so none leans on another having set it.</summary>
+        /// <summary>QLNet's evaluation date is global (per thread): each test moves it first, so none leans on another having set it.</summary>
         public static void MoveEvaluationDate() => Settings.setEvaluationDate(new Date(1, Month.June, 2023));
 
         public static string Iso(DateTime date) => date.ToString("yyyy-MM-dd");
