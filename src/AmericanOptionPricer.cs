@@ -25,6 +25,7 @@ namespace RenroBex
             // Instrument
 
             StrikedTypePayoff payoff = new PlainVanillaPayoff(type, strike);
+            Settings.setEvaluationDate(settlementDate);
 
             Exercise americanExercise = new AmericanExercise(startExerciseDate, maturity);
             // Only the American option is priced below.

@@ -54,6 +54,7 @@ namespace RenroBex
                 OptionType = Option.Type.Put;
             }
             var dc = new Actual365Fixed();
+            Settings.setEvaluationDate(evaluationDate);
             Exercise exercise = new EuropeanExercise(expiryInput);
             var calendar = new TARGET();
             StrikedTypePayoff payoff = new PlainVanillaPayoff(OptionType, strikeInput);

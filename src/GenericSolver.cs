@@ -31,6 +31,15 @@ namespace RenroBex
                 alglib.minlmsetscale(state, parameterScale.ToArray());
             }
 
+            // Each residual is multiplied by its weight, so both the fit and the returned error
+            // are weighted.
+            if (weightingVector != null)
+            {
+                double[] weights = weightingVector.ToArray();
+                ndimensional_fvec unweighted = funcEvaluationMethod;
+                funcEvaluationMethod = (x, fi, obj) => { unweighted(x, fi, obj); for (int i = 0; i < fi.Length; i++) fi[i] *= weights[i]; };
+            }
+
 
 
             // Stopping is controlled only by the iteration cap, because the zero tolerances

@@ -64,9 +64,21 @@ namespace RenroBex.Tests
         }
 
         [Fact]
+        public void Solver_weights_its_residuals()
+        {
+            double[] fit;
+            double error;
+            // Residuals c and c - 1 weighted 2 and 1: 4c² + (c - 1)² is least at c = 0.2, where it is 0.8.
+            GenericSolver.Solver(2, new[] { 0.5 }, (c, r, input) => { r[0] = c[0]; r[1] = c[0] - 1; }, out fit, out error, null, 100, 0.0001, null, null, new[] { 2.0, 1.0 });
+            Assert.Equal(0.2, fit[0], 6);
+            Assert.Equal(0.8, error, 9);
+        }
+
+        [Fact]
         public void AmericanOptionBJSPrice_put_beats_european_and_call_without_dividends_is_european()
         {
-            DateTime start = DateTime.Today, end = start.AddDays(365);
+            // Priced as of a past date, for an expiry that is also past.
+            DateTime start = new DateTime(2020, 1, 15), end = start.AddDays(365);
             double put = (double)Check.Block(ExcelFuncs.AmericanOptionBJSPrice(100, 105, start, end, "Put", 0.25, 0.0, 0.05, start))[0, 1];
             double call = (double)Check.Block(ExcelFuncs.AmericanOptionBJSPrice(100, 105, start, end, "Call", 0.25, 0.0, 0.05, start))[0, 1];
             double df = Math.Exp(-0.05);
@@ -89,7 +101,7 @@ namespace RenroBex.Tests
         [Fact]
         public void Interpolated_market_vol_and_equity_BS_price()
         {
-            DateTime today = DateTime.Today;
+            DateTime today = new DateTime(2020, 1, 15);
             object[] expiries = { today.AddDays(182), today.AddDays(365) };
             object[] strikes = { 90.0, 100.0, 110.0 };
             object[,] vols = { { 0.25, 0.22, 0.21 }, { 0.24, 0.21, 0.20 } };
