@@ -457,7 +457,7 @@ namespace RenroBex
             // the enum's numeric value, e.g. 2 for semiannual.
             Frequency freq = (Frequency)frequency;
             BusinessDayConvention bdc;
-            Enum.TryParse(businessdayconvention, out bdc);
+            bdc = Enum.Parse<BusinessDayConvention>(businessdayconvention);
 
 
             // The discount curve comes from the supplied zero-coupon dates and factors rather than
@@ -469,8 +469,8 @@ namespace RenroBex
                 false, null, null);
             
 
-            FixedRateBond fixedRateBond = new FixedRateBond(2, 1.0, schedule, new List<double> { coupon }, new ActualActual(), 
-                bdc, faceamt, issueDate);
+            FixedRateBond fixedRateBond = new FixedRateBond(2, faceamt, schedule, new List<double> { coupon }, new ActualActual(), 
+                bdc, 100.0, issueDate);
 
             fixedRateBond.setPricingEngine(engine);
 
@@ -478,8 +478,8 @@ namespace RenroBex
             double dp = fixedRateBond.dirtyPrice();
             var cashflows = fixedRateBond.cashflows();
 
-            // The spread is solved against the curve built from the inputs; cleanPrice must be on
-            // the same face scale as faceamt.
+            // The spread is solved against the curve built from the inputs; cleanPrice is quoted
+            // per 100 of face.
             double r = QLNet.BondFunctions.zSpread(fixedRateBond, cleanPrice, discountingTermStructure, new ActualActual(), Compounding.Continuous,
                 freq, null);
 

@@ -198,13 +198,13 @@ namespace RenroBex
             Frequency couponFrequency = (Frequency)frequency;
 
             BusinessDayConvention convention;
-            Enum.TryParse<BusinessDayConvention>(businessdayconvention, out convention);
+            convention = Enum.Parse<BusinessDayConvention>(businessdayconvention);
 
             // The schedule starts at the valuation date rather than the issue date, so only
             // periods from the valuation date onwards are generated.
             Schedule BondSchedule = new Schedule(today, new Date(maturity), new Period(couponFrequency), new NullCalendar(), convention, convention, DateGeneration.Rule.Backward, false, null, null);
 
-            bond = new FixedRateBond(2, 1, BondSchedule, new List<double>() { coupon }, new ActualActual(), convention, faceamt, issueDate);
+            bond = new FixedRateBond(2, faceamt, BondSchedule, new List<double>() { coupon }, new ActualActual(), convention, 100, issueDate);
 
 
             //Discounting curve

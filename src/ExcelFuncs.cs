@@ -913,13 +913,13 @@ namespace RenroBex
 
                 Frequency freq = (QLNet.Frequency)frequency;
                 BusinessDayConvention bdc;
-                Enum.TryParse(businessdayconvention, out bdc);
+                bdc = Enum.Parse<BusinessDayConvention>(businessdayconvention);
 
                 Handle<YieldTermStructure> discountCurve = BondWrapperFactory.CreateZcTermstructure(tradedate, zcdates, discountfactors);
                 IPricingEngine bondengine = new QLNet.DiscountingBondEngine(discountCurve);
 
                 Schedule schedule = new Schedule(evalDate, new Date(maturity), new QLNet.Period(freq), new NullCalendar(), bdc, bdc, DateGeneration.Rule.Backward, false, null, null);
-                FixedRateBond bond = new FixedRateBond(2, 1.0, schedule, new List<double>() { coupon }, new ActualActual(), bdc, faceamt,
+                FixedRateBond bond = new FixedRateBond(2, faceamt, schedule, new List<double>() { coupon }, new ActualActual(), bdc, 100.0,
                    issueDate, null, null, null, BusinessDayConvention.ModifiedFollowing, false);
 
                 NPV = BondFunctions.cleanPrice(bond, discountCurve, spread, new ActualActual(), Compounding.Compounded, freq, null);

@@ -74,6 +74,9 @@ namespace RenroBex.Tests
             // The price adds the spread to the curve's semiannual rate; the spread comes back continuous.
             double semiannual = 2 * (Math.Exp(0.02 / 2) - 1);
             Assert.Equal(2 * Math.Log(1 + (semiannual + 0.01) / 2) - 0.02, spread, 6);
+            // Prices are quoted per 100 of whatever face.
+            Assert.Equal(price, Check.Number(ExcelFuncs.GetBondPriceFromSpread(Trade, maturity, 0.03, 2, "ModifiedFollowing", ZcDates, Dfs, issue, 250, 0.01)), 9);
+            Assert.Equal(spread, Check.Number(ExcelFuncs.GetBondzSpread(Trade, maturity, 0.03, 2, "ModifiedFollowing", ZcDates, Dfs, issue, 250, price)), 6);
         }
 
         [Fact]
@@ -83,8 +86,8 @@ namespace RenroBex.Tests
             double[] pegs = { Trade, Valuation.AddYears(3).ToOADate(), Valuation.AddYears(10).ToOADate() };
             double[] hazards = { 0.01, 0.015, 0.02 };
             double price = Check.Number(ExcelFuncs.GetRiskyBondPriceFromSpread(Trade, maturity, 0.04, 2, "ModifiedFollowing", ZcDates, Dfs, issue, 100, pegs, hazards, 0.005));
-            // Face 1 redeemed at 100%.
-            Assert.InRange(price, 0.9, 1.05);
+            Assert.InRange(price, 95, 110);
+            Assert.Equal(2.5 * price, Check.Number(ExcelFuncs.GetRiskyBondPriceFromSpread(Trade, maturity, 0.04, 2, "ModifiedFollowing", ZcDates, Dfs, issue, 250, pegs, hazards, 0.005)), 9);
             Assert.Equal(0.005, Check.Number(ExcelFuncs.GetCorpBondSpread(Trade, maturity, 0.04, 2, "ModifiedFollowing", ZcDates, Dfs, issue, 100, pegs, hazards, price)), 6);
         }
 
