@@ -141,14 +141,11 @@ namespace RenroBex
             DayCounter irswfltdaycount = new Actual360();
             Frequency irswfltfreq = BasicDateTimeWrappers.ParseFrequency(Convert.ToString(inputSwap[7, 1]));
 
-            Handle<YieldTermStructure> _discounting = new Handle<YieldTermStructure>();
             // Each curve comes from its own file, so all three files must exist for the date and
             // curvetype. curveShift is applied to every one of them.
-            _discounting = LoadCurve("OIS", "USD", DateTime.FromOADate(valuationDate),curvetype,curveShift);
-            Handle<YieldTermStructure> _3mforward = new Handle<YieldTermStructure>();
-            _3mforward = LoadCurve("3m", "USD", DateTime.FromOADate(valuationDate),curvetype, curveShift);
-            Handle<YieldTermStructure> _6mforward = new Handle<YieldTermStructure>();
-            _6mforward = LoadCurve("6m", "USD", DateTime.FromOADate(valuationDate), curvetype, curveShift);
+            Handle<YieldTermStructure> _discounting = LoadCurve("OIS", "USD", DateTime.FromOADate(valuationDate),curvetype,curveShift);
+            Handle<YieldTermStructure> _3mforward = LoadCurve("3m", "USD", DateTime.FromOADate(valuationDate),curvetype, curveShift);
+            Handle<YieldTermStructure> _6mforward = LoadCurve("6m", "USD", DateTime.FromOADate(valuationDate), curvetype, curveShift);
             IborIndex indexeur6m = new Euribor6M(_6mforward);
             IborIndex indexeur3m = new Euribor3M(_3mforward);
 
@@ -170,23 +167,23 @@ namespace RenroBex
                                          irswfltconvention, irswfltconvention,
                                          DateGeneration.Rule.Forward, false);
 
-            VanillaSwap marketPayerSwap = new VanillaSwap(type: irswtype, nominal: irswnotional,
+            VanillaSwap swap6m = new VanillaSwap(type: irswtype, nominal: irswnotional,
                              fixedSchedule: irsfixSchedule, fixedRate: irswfixrate, fixedDayCount: irswfixdaycount,
                              floatSchedule: irsfltSchedule, iborIndex: indexeur6m,
                              spread: irswfltspread, floatingDayCount: irswfltdaycount
                             );
 
-            // This swap differs from marketPayerSwap only in its floating index. Both are Payer
+            // This swap differs from swap6m only in its floating index. Both are Payer
             // swaps, which pay fixed.
-            VanillaSwap marketReceiverSwap = new VanillaSwap(type: irswtype, nominal: irswnotional,
+            VanillaSwap swap3m = new VanillaSwap(type: irswtype, nominal: irswnotional,
                              fixedSchedule: irsfixSchedule, fixedRate: irswfixrate, fixedDayCount: irswfixdaycount,
                              floatSchedule: irsfltSchedule, iborIndex: indexeur3m,
                              spread: irswfltspread, floatingDayCount: irswfltdaycount
                             );
 
             // Each swap is discounted on the same curve that projects its own index.
-            marketPayerSwap.setPricingEngine(new DiscountingSwapEngine(_6mforward));
-            marketReceiverSwap.setPricingEngine(new DiscountingSwapEngine(_3mforward));
+            swap6m.setPricingEngine(new DiscountingSwapEngine(_6mforward));
+            swap3m.setPricingEngine(new DiscountingSwapEngine(_3mforward));
 
             RelinkableHandle<YieldTermStructure> discountingTermStructure = new RelinkableHandle<YieldTermStructure>();
             RelinkableHandle<YieldTermStructure> forecastingTermStructure3m = new RelinkableHandle<YieldTermStructure>();
@@ -199,12 +196,12 @@ namespace RenroBex
             var dc = new Actual365Fixed();
 
             // Both NPVs are computed, but only one is returned.
-            double NPV1 = marketReceiverSwap.NPV(); 
-            double NPV2 = marketPayerSwap.NPV(); 
+            double NPV3m = swap3m.NPV(); 
+            double NPV6m = swap6m.NPV(); 
 
             // A semiannual floating frequency selects the swap indexed to the 6m curve. Every
             // other frequency selects the 3m one.
-            return irswfltfreq == Frequency.Semiannual ? NPV2 : NPV1;
+            return irswfltfreq == Frequency.Semiannual ? NPV6m : NPV3m;
         
         }
 
@@ -273,7 +270,7 @@ namespace RenroBex
                 Quote x = new SimpleQuote(Convert.ToDouble(oisGrid[i, 0]));
 
                 int lengthperiod = 0;
-                var oisrate = new OISRateHelper(2,
+                var oisrate = new OISRateHelper(settlementDays,
                         BasicDateTimeWrappers.PeriodFromInterval(Convert.ToString(oisGrid[i, 1]), out lengthperiod),
                         new Handle<Quote>(x),
                         indexeonia
@@ -291,12 +288,12 @@ namespace RenroBex
             
             // Both curves start at settlementDate and interpolate log-linearly on discount
             // factors. The accuracy is 1e-15, and no jumps are given.
-            var yieldTericurvepc = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instruments, dayCounter,
+            var forecastCurve = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instruments, dayCounter,
                         new List<Handle<Quote>>(),
                         new List<Date>(), tolerance);             
 
 
-            var yieldTericurvepc1 = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsOIS, dayCounter,
+            var discountCurve = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsOIS, dayCounter,
                         new List<Handle<Quote>>(),
                        new List<Date>(), tolerance);
 
@@ -339,13 +336,13 @@ namespace RenroBex
                                          irswfltconvention, irswfltconvention,
                                          DateGeneration.Rule.Forward, false);
 
-            VanillaSwap marketPayerSwap = new VanillaSwap(type: irswtype, nominal: irswnotional,
+            VanillaSwap swap3m = new VanillaSwap(type: irswtype, nominal: irswnotional,
                              fixedSchedule: irsfixSchedule, fixedRate: irswfixrate, fixedDayCount: irswfixdaycount,
                              floatSchedule: irsfltSchedule, iborIndex: _euribor3m,
                              spread: irswfltspread, floatingDayCount: irswfltdaycount
                             );
 
-            VanillaSwap marketreceiverSwap = new VanillaSwap(type: irswtype, nominal: irswnotional,
+            VanillaSwap swap6m = new VanillaSwap(type: irswtype, nominal: irswnotional,
                             fixedSchedule: irsfixSchedule, fixedRate: irswfixrate, fixedDayCount: irswfixdaycount,
                             floatSchedule: irsfltSchedule, iborIndex: _euribor6m,
                             spread: irswfltspread, floatingDayCount: irswfltdaycount
@@ -353,20 +350,20 @@ namespace RenroBex
 
             IPricingEngine engine = new DiscountingSwapEngine(forecastingTermStructure);
 
-            marketPayerSwap.setPricingEngine(engine);
-            marketreceiverSwap.setPricingEngine(engine);
+            swap3m.setPricingEngine(engine);
+            swap6m.setPricingEngine(engine);
 
             // Linking after setPricingEngine works because NPV is computed lazily. The link must
             // still come before the first NPV call.
-            forecastingTermStructure.linkTo(yieldTericurvepc);
-            discountingTermStructure.linkTo(yieldTericurvepc1);
+            forecastingTermStructure.linkTo(forecastCurve);
+            discountingTermStructure.linkTo(discountCurve);
 
             // A semiannual fixed leg selects the swap on the 6M index. Any other fixed frequency
             // selects the 3M one.
-            double rateNPV = irswfixfreq == Frequency.Semiannual ? marketreceiverSwap.NPV() : marketPayerSwap.NPV();
+            double rateNPV = irswfixfreq == Frequency.Semiannual ? swap6m.NPV() : swap3m.NPV();
 
-            double fairRate = irswfixfreq == Frequency.Semiannual ? marketreceiverSwap.fairRate() : marketPayerSwap.fairRate();
-            double fairSpread = irswfixfreq == Frequency.Semiannual ? marketreceiverSwap.fairSpread() : marketPayerSwap.fairSpread();
+            double fairRate = irswfixfreq == Frequency.Semiannual ? swap6m.fairRate() : swap3m.fairRate();
+            double fairSpread = irswfixfreq == Frequency.Semiannual ? swap6m.fairSpread() : swap3m.fairSpread();
 
             if (!returnCurve)
             {
@@ -379,7 +376,7 @@ namespace RenroBex
                 // One header row plus as many rows as the longer helper list. Cells past the end
                 // of the shorter list stay null. Columns 0 and 2 hold each helper's latest date as
                 // a DateTime.
-                object[,] curveoutput = new object[1 + Math.Max(instruments.Count, instrumentsOIS.Count), 4];
+                object[,] curveoutput = new object[1 + npoints, 4];
                 curveoutput[0, 0] = "Forecast Curve, Time";
                 curveoutput[0, 1] = "Forecast Curve, ZeroRate";
                 curveoutput[0, 2] = "Discount Curve, Time";
@@ -390,7 +387,7 @@ namespace RenroBex
                     curveoutput[i + 1, 0] = ((DateTime)instruments.Get(i).latestDate());
                     // With continuous compounding the Annual frequency argument does not change
                     // the rate.
-                    double rate = yieldTericurvepc.zeroRate(instruments.Get(i).latestDate(), new Actual365Fixed(), Compounding.Continuous, Frequency.Annual).value();
+                    double rate = forecastCurve.zeroRate(instruments.Get(i).latestDate(), new Actual365Fixed(), Compounding.Continuous, Frequency.Annual).value();
                     curveoutput[i + 1, 1] = rate;
 
 
@@ -399,7 +396,7 @@ namespace RenroBex
                 for (int i = 0; i < instrumentsOIS.Count; i++)
                 {
                     curveoutput[i + 1, 2] = ((DateTime)instrumentsOIS.Get(i).latestDate());
-                    double rate = yieldTericurvepc1.zeroRate(instrumentsOIS.Get(i).latestDate(), new Actual365Fixed(), Compounding.Continuous, Frequency.Annual).value();
+                    double rate = discountCurve.zeroRate(instrumentsOIS.Get(i).latestDate(), new Actual365Fixed(), Compounding.Continuous, Frequency.Annual).value();
                     curveoutput[i + 1, 3] = rate;
                 }
 
@@ -657,7 +654,7 @@ namespace RenroBex
                 instrumentsforecast.Add(_eurodepswap10y);
                 instrumentsforecast.Add(_eurodepswap15y);
 
-                var yieldTcurvepc = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsforecast, dayCounter1,
+                var depoSwapCurve = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsforecast, dayCounter1,
                             new List<Handle<Quote>>(),
                             new List<Date>(), tolerance);
 
@@ -678,7 +675,7 @@ namespace RenroBex
                 instrumentsforecast1.Add(_eurodepswap10y);
                 instrumentsforecast1.Add(_eurodepswap15y);
 
-                var yieldTericurvepc = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsforecast1, dayCounter1,
+                var depoFutSwapCurve = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsforecast1, dayCounter1,
                             new List<Handle<Quote>>(),
                             new List<Date>(), tolerance);
 
@@ -693,7 +690,7 @@ namespace RenroBex
                 instrumentsdiscount1.Add(_eurodepswap10y);
                 instrumentsdiscount1.Add(_eurodepswap15y);
 
-                var yieldTericurvepc1 = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsdiscount1, dayCounter1,
+                var depoSwapDiscountCurve = new PiecewiseYieldCurve<Discount, LogLinear>(settlementDate, instrumentsdiscount1, dayCounter1,
                             new List<Handle<Quote>>(),
                            new List<Date>(), tolerance);
 
@@ -742,12 +739,12 @@ namespace RenroBex
                 Date forwardStart = calendar.advance(settlementDate, 1, TimeUnit.Years, BusinessDayConvention.Following);
                 Date forwardEnd = forwardStart + new Period(irmaturityinYears, TimeUnit.Years);
 
-                Schedule eursw20ySchedule = new Schedule(forwardStart, forwardEnd,
+                Schedule forwardFixSchedule = new Schedule(forwardStart, forwardEnd,
                                              new Period(irfixfreq), calendar,
                                              irfixconvention, irfixconvention,
                                              DateGeneration.Rule.Forward, false);
 
-                Schedule eursw1ySchedule = new Schedule(forwardStart, forwardEnd,
+                Schedule forwardFltSchedule = new Schedule(forwardStart, forwardEnd,
                                              new Period(irflt_index_freq), calendar,
                                              irfltconvention, irfltconvention,
                                              DateGeneration.Rule.Forward, false);
@@ -755,8 +752,8 @@ namespace RenroBex
 
 
                 VanillaSwap irswap1y = new VanillaSwap(type: irswtype, nominal: irswnotional,
-                        fixedSchedule: eursw20ySchedule, fixedRate: rateValue, fixedDayCount: irswdaycounteri_fix_index,
-                        floatSchedule: eursw1ySchedule, iborIndex: _euribor6m,
+                        fixedSchedule: forwardFixSchedule, fixedRate: rateValue, fixedDayCount: irswdaycounteri_fix_index,
+                        floatSchedule: forwardFltSchedule, iborIndex: _euribor6m,
                         spread: irswfltspread, floatingDayCount: irswdaycounteri_float_index);
 
                 string separator = " | ";
@@ -800,8 +797,8 @@ namespace RenroBex
 
                 // 6M Euribor on these swaps projects from the curve built from deposits up to 3
                 // months plus swaps.
-                forecastingTermStructure.linkTo(yieldTericurvepc1);
-                discountingTermStructure.linkTo(yieldTericurvepc1);
+                forecastingTermStructure.linkTo(depoSwapDiscountCurve);
+                discountingTermStructure.linkTo(depoSwapDiscountCurve);
 
                 NPV = irswap.NPV();
                 fairSpread = irswap.fairSpread();
