@@ -341,10 +341,10 @@ namespace RenroBex
             var curveShifted = MultiCurveBootstrapper.LoadCurve("OIS", ccy, DateTime.FromOADate(valuationDate), "Base", shockSize);
 
             Handle<YieldTermStructure> discountingTermStructure = curve;
-            Handle<YieldTermStructure> discountingTermStructure1BpShift = curveShifted;
+            Handle<YieldTermStructure> discountingTermStructureShifted = curveShifted;
 
             IPricingEngine engine = new DiscountingBondEngine(discountingTermStructure);
-            IPricingEngine engine1BpShift = new DiscountingBondEngine(discountingTermStructure1BpShift);
+            IPricingEngine engineShifted = new DiscountingBondEngine(discountingTermStructureShifted);
 
             // The schedule starts at the valuation date rather than the issue date, so the coupon
             // periods are laid out backward from maturity to today.
@@ -356,14 +356,14 @@ namespace RenroBex
             // schedule and differ only in the curve.
             fixedRateBond.setPricingEngine(engine);
             double cpBase = fixedRateBond.cleanPrice();
-            fixedRateBond.setPricingEngine(engine1BpShift);
-            double cp1BpShift = fixedRateBond.cleanPrice();
+            fixedRateBond.setPricingEngine(engineShifted);
+            double cpShifted = fixedRateBond.cleanPrice();
 
 
 
             // Delta is notional times the change in clean price per 1.0 face; for example, a
             // notional of 1,000,000 and a price move of -0.0004 gives -400.
-            return notional * (cp1BpShift - cpBase);
+            return notional * (cpShifted - cpBase);
         }
 
         [ExcelFunction(Description = "calculates Bond Export Net Present Value for given Export Trade Data")]

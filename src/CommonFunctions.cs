@@ -27,8 +27,7 @@ namespace RenroBex
         /// </summary>
         public static double LinInterpolate(double x1, double x2, double y1, double y2, double query)
         {
-            double slope = (y1 * (x2 - query) + y2 * (query - x1)) / (x2 - x1);
-            return slope;
+            return (y1 * (x2 - query) + y2 * (query - x1)) / (x2 - x1);
         }
     }
 }

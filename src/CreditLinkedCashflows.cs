@@ -338,11 +338,11 @@ namespace RenroBex
             double marketPrice = task._marketPrice;
             //Unpack parameters being fitted
 
-            double timeShift = parameters[0];
+            double bondSpread = parameters[0];
 
             //OWN MODEL
 
-            double presentValue = GetBondPriceInternal(valuationDate, cashFlows, zcCurve, hazardRateCurve, timeShift);
+            double presentValue = GetBondPriceInternal(valuationDate, cashFlows, zcCurve, hazardRateCurve, bondSpread);
 
 
             funcValuation[0] = presentValue - marketPrice;

@@ -141,7 +141,7 @@ namespace RenroBex
 
 
             Date evaluationDateBBG = new Date(evaluationDate);
-            DayCounter cal = new Actual365Fixed();
+            DayCounter dc = new Actual365Fixed();
 
             double assetSpot = FXOptionBlackScholes.LoadFXSpot(currencyPair, evaluationDate);
 
@@ -164,7 +164,7 @@ namespace RenroBex
             domesticIR = domesticIR + domIRShift;
             forIR = forIR + forIRShift;
 
-            double timeTillExpiry = cal.yearFraction(evaluationDateBBG, expiry);
+            double timeTillExpiry = dc.yearFraction(evaluationDateBBG, expiry);
 
             double dfDom = System.Math.Exp(-domesticIR * timeTillExpiry);
             double dfFor = System.Math.Exp(-forIR * timeTillExpiry);

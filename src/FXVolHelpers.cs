@@ -25,14 +25,14 @@ namespace RenroBex
             // Example: 91 days gives a time of about 0.2493.
             double ttm = (expiry - valuationDate) / 365.0;
 
-            Handle<YieldTermStructure> discCurve = MultiCurveBootstrapper.LoadCurve("OIS", domCurr, DateTime.FromOADate(valuationDate), "Base", 0.0);
+            Handle<YieldTermStructure> domCurve = MultiCurveBootstrapper.LoadCurve("OIS", domCurr, DateTime.FromOADate(valuationDate), "Base", 0.0);
 
             // The domestic curve gives the domestic discount factor and the foreign curve gives
             // the foreign one, as spot delta needs.
-            double fwdDF = discCurve.link.discount(ttm,false);
+            double domDF = domCurve.link.discount(ttm,false);
 
-            Handle<YieldTermStructure> divCurve = MultiCurveBootstrapper.LoadCurve("OIS", forCurr, DateTime.FromOADate(valuationDate), "Base", 0.0);
-            double spotDF = divCurve.link.discount(ttm,false);
+            Handle<YieldTermStructure> forCurve = MultiCurveBootstrapper.LoadCurve("OIS", forCurr, DateTime.FromOADate(valuationDate), "Base", 0.0);
+            double forDF = forCurve.link.discount(ttm,false);
 
             double stdDev = vol * System.Math.Sqrt(ttm);
 
@@ -40,7 +40,7 @@ namespace RenroBex
 
             // This uses the spot delta convention, where delta is measured against spot rather
             // than the forward.
-            var calc = new QLNet.BlackDeltaCalculator(optType, DeltaVolQuote.DeltaType.Spot, spot, fwdDF, spotDF, stdDev);
+            var calc = new QLNet.BlackDeltaCalculator(optType, DeltaVolQuote.DeltaType.Spot, spot, domDF, forDF, stdDev);
 
             double strikeCorrespondingToDelta = calc.strikeFromDelta(delta);
 

@@ -47,7 +47,7 @@ public class MarketVolCalibrationInput
             Array.Sort(StandardExpiries);
 
             Date valuationDateInQL = new Date(ValuationDate);
-            DayCounter cal = new Actual365Fixed();
+            DayCounter dc = new Actual365Fixed();
 
             StrikebyMat = new List<List<double>>(NumberExpiries);
             VolbyMat = new List<List<double>>(NumberExpiries);
@@ -55,7 +55,7 @@ public class MarketVolCalibrationInput
             for (int i = 0; i < NumberExpiries; i++)
             {
                 Date expiryInQL = new Date(StandardExpiries[i]);
-                StandardExpiryTimes[i] = cal.yearFraction(valuationDateInQL, expiryInQL);
+                StandardExpiryTimes[i] = dc.yearFraction(valuationDateInQL, expiryInQL);
 
 
                 // The forward for an expiry is taken from its first input row; forwards on later

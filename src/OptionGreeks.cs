@@ -46,11 +46,11 @@ namespace RenroBex
 
             DateTime onedaylater = DateFuncs.AddIntervalToDate(valuationDate, "1d");
 
-            double timeToMatNotAdjusted = dc.yearFraction(new Date(onedaylater), expiry);
+            double timeToMatOneDayLater = dc.yearFraction(new Date(onedaylater), expiry);
 
             // Theta is the one-day price change, found by shortening the time to expiry by the day
             // count.
-            theta = ClosedFormFormulas.BlackFormula(putcallFlag, fwd, strike, timeToMatNotAdjusted, r, vol) - pv;
+            theta = ClosedFormFormulas.BlackFormula(putcallFlag, fwd, strike, timeToMatOneDayLater, r, vol) - pv;
 
 
         }
