@@ -887,8 +887,8 @@ namespace RenroBex
         }
 
         [ExcelFunction(Description = "Bond Spread")]
-        public static object GetBondzSpread(System.Int32 tradedate, System.Int32 maturity, double coupon, System.Int32 frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
-            System.Int32 issuedate, double faceamt, double cleanPrice)
+        public static object GetBondzSpread(int tradedate, int maturity, double coupon, int frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
+            int issuedate, double faceamt, double cleanPrice)
         {
             try
             {
@@ -901,8 +901,8 @@ namespace RenroBex
         }
 
         [ExcelFunction(Description = "GetBond Price from idiosycrtic spread")]
-        public static object GetBondPriceFromSpread(System.Int32 tradedate, System.Int32 maturity, double coupon, System.Int32 frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
-            System.Int32 issuedate, double faceamt, double spread)
+        public static object GetBondPriceFromSpread(int tradedate, int maturity, double coupon, int frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
+            int issuedate, double faceamt, double spread)
         {
             object NPV;
             try
@@ -932,8 +932,8 @@ namespace RenroBex
         }
 
         [ExcelFunction(Description = "Risky Bond Spread")]
-        public static object GetCorpBondSpread(System.Int32 tradedate, System.Int32 maturity, double coupon, System.Int32 frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
-            System.Int32 issuedate, double faceamt, double[] hazardPegs, double[] hazardRates, double cleanPrice)
+        public static object GetCorpBondSpread(int tradedate, int maturity, double coupon, int frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
+            int issuedate, double faceamt, double[] hazardPegs, double[] hazardRates, double cleanPrice)
         {
             try
             {
@@ -946,8 +946,8 @@ namespace RenroBex
         }
 
         [ExcelFunction(Description = "GetBond Price from idiosycrtic spread")]
-        public static object GetRiskyBondPriceFromSpread(System.Int32 tradedate, System.Int32 maturity, double coupon, System.Int32 frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
-            System.Int32 issuedate, double faceamt, double[] hazardPegs, double[] hazardRates, double spread)
+        public static object GetRiskyBondPriceFromSpread(int tradedate, int maturity, double coupon, int frequency, string businessdayconvention, double[] zcdates, double[] discountfactors,
+            int issuedate, double faceamt, double[] hazardPegs, double[] hazardRates, double spread)
         {
             try
             {
@@ -1185,9 +1185,9 @@ namespace RenroBex
             try
             {
 
-                ObjectHandle FFvolObjHnd = Activator.CreateInstance(assemblyname, typename);
-                object ffvol = FFvolObjHnd.Unwrap();
-                Type objectType = ffvol.GetType();
+                ObjectHandle objectHandle = Activator.CreateInstance(assemblyname, typename);
+                object createdObject = objectHandle.Unwrap();
+                Type objectType = createdObject.GetType();
                 var propertyDict = objectType.GetProperties().ToDictionary(x => x.Name, x => x);
                 Dictionary<string, object> paramValue = new Dictionary<string, object>();
                
@@ -1200,12 +1200,12 @@ namespace RenroBex
                 foreach (KeyValuePair<string, object> entry in paramValue)
                 {
                     PropertyInfo property = propertyDict[entry.Key];
-                    property.SetValue(ffvol, entry.Value);
+                    property.SetValue(createdObject, entry.Value);
                 }
                 //how to off load a .net object to be used in Excel
 
                 ObjectCache cache = MemoryCache.Default;
-                cache[key] = ffvol;
+                cache[key] = createdObject;
                 
                 return key;
             }
@@ -1232,9 +1232,9 @@ namespace RenroBex
         [ExcelFunction(Description = "Get Full Factor Vol")]
         public static object RetrieveObjectAndRunMethod(string key,string methodName, params object[] input)
         {
-            object ffvol = MemoryCache.Default[key];
-            MethodInfo method = ffvol.GetType().GetMethod(methodName);
-            return method.Invoke(ffvol , input);  
+            object cachedObject = MemoryCache.Default[key];
+            MethodInfo method = cachedObject.GetType().GetMethod(methodName);
+            return method.Invoke(cachedObject , input);  
             
         }
 
