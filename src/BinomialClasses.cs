@@ -145,7 +145,6 @@ namespace RenroBex
         //Remove all nodes, obtain
         public bool ResetNodes()
         {
-            allNodesList = null;
             allNodesList = new ArrayList();
             return true;
         }

@@ -64,7 +64,7 @@ namespace RenroBex
                     // Lines are tab-separated with the ISIN in the first column and the price in
                     // the second; the first matching line wins and later duplicates are ignored.
                     var item = line.Split('\t');
-                    if (Convert.ToString(item[0]) == isin)
+                    if (item[0] == isin)
                         return Convert.ToDouble(item[1]);
                 }
             }
@@ -88,7 +88,7 @@ namespace RenroBex
                     // Static data columns in order: ISIN, issue date, maturity, frequency, coupon,
                     // business-day convention, currency.
                     var item = line.Split('\t');
-                    if (Convert.ToString(item[0]) == isin)
+                    if (item[0] == isin)
                     {
                         // Dates are stored as Excel serial numbers so they can feed QLNet Date
                         // constructors directly.
@@ -456,8 +456,7 @@ namespace RenroBex
             // The integer frequency is cast directly to the QLNet Frequency enum, so callers pass
             // the enum's numeric value, e.g. 2 for semiannual.
             Frequency freq = (Frequency)frequency;
-            BusinessDayConvention bdc;
-            bdc = Enum.Parse<BusinessDayConvention>(businessdayconvention);
+            BusinessDayConvention bdc = Enum.Parse<BusinessDayConvention>(businessdayconvention);
 
 
             // The discount curve comes from the supplied zero-coupon dates and factors rather than

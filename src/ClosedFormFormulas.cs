@@ -14,10 +14,9 @@ namespace RenroBex
         {
             string mdir = @"c:\temp\PricingData\Equity\";
             string mfile = "EquitySpot_" + ((DateTime)valuationdate).ToString("ddMMMyyyy") + ".txt";
-            string filetoRead;
-            filetoRead = mdir + mfile;
+            string filetoRead = mdir + mfile;
 
-            using (StreamReader sr = new StreamReader(@filetoRead))
+            using (StreamReader sr = new StreamReader(filetoRead))
             {
 
                 while (!sr.EndOfStream)
@@ -52,10 +51,9 @@ namespace RenroBex
 
             string mdir = @"c:\temp\PricingData\Equity\";
             string mfile = underlyingName + "_EquityForward_" + ((DateTime)valuationdate).ToString("ddMMMyyyy") + ".txt";
-            string filetoRead;
-            filetoRead = mdir + mfile;
+            string filetoRead = mdir + mfile;
 
-            using (StreamReader sr = new StreamReader(@filetoRead))
+            using (StreamReader sr = new StreamReader(filetoRead))
             {
 
                 while (!sr.EndOfStream)
@@ -87,10 +85,9 @@ namespace RenroBex
 
             string mdir = @"c:\temp\PricingData\Equity\";
             string mfile = underlyingName + "_VolSurface_" + ((DateTime)valuationdate).ToString("ddMMMyyyy") + ".txt";
-            string filetoRead;
-            filetoRead = mdir + mfile;
+            string filetoRead = mdir + mfile;
             int nrLines = 0; int nrColumns = 0; int numberExpiries; 
-            using (StreamReader sr = new StreamReader(@filetoRead))
+            using (StreamReader sr = new StreamReader(filetoRead))
             {
 
                 while (!sr.EndOfStream)
@@ -113,7 +110,7 @@ namespace RenroBex
             Strikes = new object[nrColumns];
 
             nrLines = 0;
-            using (StreamReader sr = new StreamReader(@filetoRead))
+            using (StreamReader sr = new StreamReader(filetoRead))
             {
 
                 while (!sr.EndOfStream)
@@ -142,8 +139,7 @@ namespace RenroBex
         /// </summary>
         public static double BlackFormulaFromMarketData(string underlying, double Strike, int expiry, string callput, int valuationDate, double fwdShift = 0, double irShift = 0, double volShift = 0)
         {
-            double t_T;
-            t_T = (expiry - valuationDate) / 365.0;
+            double t_T = (expiry - valuationDate) / 365.0;
 
             Handle<YieldTermStructure> zcCurve = MultiCurveBootstrapper.LoadCurve("OIS", "USD", DateTime.FromOADate(valuationDate), "Base", 0);
             double df = zcCurve.link.discount(t_T, false);
@@ -214,8 +210,7 @@ namespace RenroBex
         /// </summary>
         public static double BlackFormulaInvertFromMarketData(string underlying, double strike, int expiry, string callput, int valuationDate, double targetPrice, double fwdShift = 0, double irShift = 0, double volShift = 0)
         {
-            double t_T;
-            t_T = (expiry - valuationDate) / 365.0;
+            double t_T = (expiry - valuationDate) / 365.0;
 
             Handle<YieldTermStructure> zcCurve = MultiCurveBootstrapper.LoadCurve("OIS", "USD", DateTime.FromOADate(valuationDate), "Base", 0);
             double df = zcCurve.link.discount(t_T, false);
@@ -253,7 +248,7 @@ namespace RenroBex
 
             L = Math.Abs(X);
             K = 1.0 / (1 + 0.2316419 * L);
-            CND = 1.0 - 1.0 / Math.Sqrt(2 * Convert.ToDouble(Math.PI.ToString())) * Math.Exp(-L * L / 2) * (0.31938153 * K + -0.356563782 * K * K + 1.781477937 * Math.Pow(K, 3) + -1.821255978 * Math.Pow(K, 4) + 1.330274429 * Math.Pow(K, 5));
+            CND = 1.0 - 1.0 / Math.Sqrt(2 * Math.PI) * Math.Exp(-L * L / 2) * (0.31938153 * K + -0.356563782 * K * K + 1.781477937 * Math.Pow(K, 3) + -1.821255978 * Math.Pow(K, 4) + 1.330274429 * Math.Pow(K, 5));
 
             if (X < 0)
             {

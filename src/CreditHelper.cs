@@ -17,14 +17,13 @@ namespace RenroBex
             string mdir = @"c:\temp\PricingData\Credit\";
 
             string mfile = "HazardRates_" + creditName + "_" + ((DateTime)valuationdate).ToString("ddMMMyyyy") + ".txt";
-            string filetoRead;
-            filetoRead = mdir + mfile;
+            string filetoRead = mdir + mfile;
 
 
             maturityYears = new List<int>();
             hazardRates = new List<double>();
 
-            using (StreamReader sr = new StreamReader(@filetoRead))
+            using (StreamReader sr = new StreamReader(filetoRead))
             {
 
                 while (!sr.EndOfStream)

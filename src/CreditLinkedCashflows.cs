@@ -101,7 +101,7 @@ namespace RenroBex
                 {
                     double cflow_amt, cflow_disc, cflow_sp;
 
-                    cflow_amt = (double)(ss[l].amount());
+                    cflow_amt = ss[l].amount();
                     cflow_disc = zcCurve.link.discount(ss[l].date());
                     cflow_sp = hazardRateStructure.link.survivalProbability(ss[l].date());
 
@@ -197,8 +197,7 @@ namespace RenroBex
             Settings.setEvaluationDate(new Date(valuationDate));
             Frequency couponFrequency = (Frequency)frequency;
 
-            BusinessDayConvention convention;
-            convention = Enum.Parse<BusinessDayConvention>(businessdayconvention);
+            BusinessDayConvention convention = Enum.Parse<BusinessDayConvention>(businessdayconvention);
 
             // The schedule starts at the valuation date rather than the issue date, so only
             // periods from the valuation date onwards are generated.
@@ -242,7 +241,7 @@ namespace RenroBex
                     Date dt = cashFlows[l].date();
                     double yrFrac = day_count.yearFraction(today, dt);
 
-                    double cflow_amt = (double)(cashFlows[l].amount());
+                    double cflow_amt = cashFlows[l].amount();
                     double cflow_disc = zcCurve.link.discount(dt);
                     double cflow_sp = hazardRateCurve.link.survivalProbability(dt);
                     

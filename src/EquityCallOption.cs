@@ -24,7 +24,7 @@ namespace RenroBex
             var localDates = new List<Date>();
             var localStrikes = new List<double>();
             for (int e = 0; e < localexpiryCount; e++) localDates.Add((Date)Convert.ToDateTime(inputExpiries[e]));
-            for (int k = 0; k < localstrikeCount; k++) localStrikes.Add((double)Convert.ToDouble(inputStrikes[k]));
+            for (int k = 0; k < localstrikeCount; k++) localStrikes.Add(Convert.ToDouble(inputStrikes[k]));
             for (int e = 0; e < localexpiryCount; e++) {
                 for (int k = 0; k < localstrikeCount; k++) localVols[k, e] = Convert.ToDouble(inputVols[e, k]);
             }

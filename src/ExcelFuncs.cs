@@ -87,8 +87,7 @@ namespace RenroBex
             RelinkableHandle<DefaultProbabilityTermStructure> defaultTS =
                     new RelinkableHandle<DefaultProbabilityTermStructure>();
             defaultTS.linkTo(
-            (DefaultProbabilityTermStructure)new
-                InterpolatedHazardRateCurve<BackwardFlat>(dates,hazardRates,dayCounter));
+                new InterpolatedHazardRateCurve<BackwardFlat>(dates,hazardRates,dayCounter));
 
             Handle<QLNet.YieldTermStructure> discountCurve = MultiCurveBootstrapper.LoadCurve("OIS", currency, QLEvalDate, "Base",irCuveShift); 
 
@@ -912,8 +911,7 @@ namespace RenroBex
                 Settings.setEvaluationDate(new Date(tradedate));
 
                 Frequency freq = (QLNet.Frequency)frequency;
-                BusinessDayConvention bdc;
-                bdc = Enum.Parse<BusinessDayConvention>(businessdayconvention);
+                BusinessDayConvention bdc = Enum.Parse<BusinessDayConvention>(businessdayconvention);
 
                 Handle<YieldTermStructure> discountCurve = BondWrapperFactory.CreateZcTermstructure(tradedate, zcdates, discountfactors);
                 IPricingEngine bondengine = new QLNet.DiscountingBondEngine(discountCurve);

@@ -31,7 +31,7 @@ namespace RenroBex
 
                     // The first tab-separated column is the pair name, and the first matching line
                     // wins, so duplicate names later in the file are ignored.
-                    if (Convert.ToString(lineitems[0]) == underlyingName)
+                    if (lineitems[0] == underlyingName)
                     {
                         return Convert.ToDouble(lineitems[1]);
                     }
@@ -121,7 +121,7 @@ namespace RenroBex
             interp.enableExtrapolation(true);
 
             // Example: 730 days gives a time of 2.0.
-            double dftime = (Date.daysBetween(valuationdate, (Date)discfactDate) / 365.0);
+            double dftime = (Date.daysBetween(valuationdate, discfactDate) / 365.0);
 
 
             double output = interp.value(dftime);
@@ -133,9 +133,7 @@ namespace RenroBex
         public static double getFXBSPrice(DateTime evaluationDate, string currencyPair, string type, double strike, DateTime expiry, double spotshift = 0.0, double domIRShift = 0.0, double forIRShift = 0.0, double volshift = 0.0)
         {
 
-            Option.Type putCallAbbreviated;
-
-            putCallAbbreviated = Option.Type.Call;
+            Option.Type putCallAbbreviated = Option.Type.Call;
 
             if (type.Equals("put") || type.Equals("Put")) putCallAbbreviated = Option.Type.Put;
 
@@ -202,7 +200,7 @@ namespace RenroBex
             dates.Add(expiry);
 
             //Input vols
-            int numvols = vols.ToArray().Length;
+            int numvols = vols.Count;
 
             Matrix volmatrix = new Matrix(numvols, 1);
             for (int i = 0; i < numvols; i++)

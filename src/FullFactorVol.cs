@@ -62,13 +62,10 @@ namespace RenroBex
 		public void Init(DateTime valuationDate, DateTime[] expiryDates, double[] refForward, double[] expiryTimes)
 		{
 			ValuationDate = valuationDate;
-			// Each fresh array is replaced at once by the caller's array, so this object shares
-			// those arrays with the caller and later changes on either side are seen by both.
-			ExpiryDates = new DateTime[expiryDates.Length];
+			// This object shares the caller's arrays, so later changes on either side are seen by
+			// both.
 			ExpiryDates = expiryDates;
-			RefForward = new double[refForward.Length];
 			RefForward = refForward;
-			ExpiryTimes = new double[expiryTimes.Length];
 			ExpiryTimes = expiryTimes;
 			SliceVols = new FullFactorVol[expiryDates.Length]; 
 			for(int i=0;i<expiryDates.Length;i++)

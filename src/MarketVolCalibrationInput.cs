@@ -25,12 +25,8 @@ public class MarketVolCalibrationInput
             ValuationDate = valuationDate;
 
             NumInputOptions = inputExpiries.Length;
-            InputExpiries = new DateTime[NumInputOptions];
-            Strikes = new double[NumInputOptions];
-            ImpliedVol = new double[NumInputOptions];
 
-            // These assignments keep the caller's arrays, so the arrays allocated just above are
-            // discarded.
+            // These assignments keep the caller's arrays.
             InputExpiries = inputExpiries;
             Strikes = strikes;
             ImpliedVol = impliedVol;
@@ -38,7 +34,6 @@ public class MarketVolCalibrationInput
             // One bucket per distinct expiry, sorted ascending so that index i matches
             // StandardExpiryTimes[i].
             NumberExpiries = inputExpiries.Distinct().Count();
-            StandardExpiries = new DateTime[NumberExpiries];
 
             MarketForwards = new double[NumberExpiries];
             StandardExpiryTimes = new double[NumberExpiries];
