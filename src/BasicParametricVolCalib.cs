@@ -26,19 +26,19 @@ namespace RenroBex
             double[] startparam = { 0, 0 };
             double[] finalparam = new double[2];
 
-            double vectorlength;
+            double error;
 
             FittingInput input = new FittingInput(volatilities, normalstrikes, N_ATMV);
-            // One residual per quote, up to 100 iterations at tolerance 0.0001, starting from a
+            // One residual per quote, up to 100 iterations with step 0.0001, starting from a
             // flat smile.
-            GenericSolver.Solver(N_POINTS, startparam, SolverFunc, out finalparam, out vectorlength,
+            GenericSolver.Solver(N_POINTS, startparam, SolverFunc, out finalparam, out error,
                                          input,100, 0.0001, null, null, null, null);
 
             //Fitting result can be returned
             BasicParametricVolFittingResult result = new BasicParametricVolFittingResult()
             {
                 atmV = N_ATMV,
-                fitError = vectorlength,
+                fitError = error,
                 numPointsFit = N_POINTS,
                 skew = finalparam[0],
                 smile = finalparam[1]

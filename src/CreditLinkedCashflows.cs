@@ -307,14 +307,14 @@ namespace RenroBex
             double[] FitParams = new double[1]; // these are the best fit parameters
             double FitResidual;
             //Setting up fitting parameters
-            int d = 1; //number of parameters
+            int numResiduals = 1;
 
             FittingBondSpreadInput FittingFunctionInputs = new FittingBondSpreadInput(valuationDate, cashFlows, zcCurve, hazardRateCurve, bondPrice); //be careful to always include all fields
             int MaxIterations = 100;
-            double tolerance = 0.0001;
+            double initStepSize = 0.0001;
 
-            RenroBex.GenericSolver.Solver(d, parameters, SolverFunc, out FitParams, out FitResidual, FittingFunctionInputs,
-                                    MaxIterations, tolerance);
+            RenroBex.GenericSolver.Solver(numResiduals, parameters, SolverFunc, out FitParams, out FitResidual, FittingFunctionInputs,
+                                    MaxIterations, initStepSize);
 
             double impliedSpread = FitParams[0];
 

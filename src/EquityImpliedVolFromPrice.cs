@@ -12,14 +12,14 @@ namespace RenroBex
             double[] FitParams = new double[1]; // these are the best fit parameters
             double FitResidual;
             //Setting up fitting parameters
-            int d = 1; //number of parameters
+            int numResiduals = 1;
 
             FittingInputEqOption FittingFunctionInputs = new FittingInputEqOption(CallPutFlag, Fwd, X, T, r, price);
             int MaxIterations = 100;
-            double tolerance = 0.0001;
+            double initStepSize = 0.0001;
 
-            RenroBex.GenericSolver.Solver(d, parameters, SolverFuncEqOption, out FitParams, out FitResidual, FittingFunctionInputs,
-                                    MaxIterations, tolerance);
+            RenroBex.GenericSolver.Solver(numResiduals, parameters, SolverFuncEqOption, out FitParams, out FitResidual, FittingFunctionInputs,
+                                    MaxIterations, initStepSize);
 
             return FitParams[0];
            
